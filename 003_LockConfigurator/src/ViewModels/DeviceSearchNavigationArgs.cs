@@ -1,0 +1,17 @@
+using System;
+
+namespace LockConfigurator.ViewModels
+{
+    public class DeviceSearchNavigationArgs
+    {
+        /// <summary>
+        /// Called by the search page when no device turns up within its wait.
+        /// </summary>
+        public Action OnSearchTimeot { get; set; }
+
+        public DeviceSearchNavigationArgs(Action onSearchTimeot)
+        {
+            OnSearchTimeot = onSearchTimeot;
+        }
+    }
+}
