@@ -52,13 +52,13 @@ namespace TorveRel
 
             return status;
         }
-        public Status MifareAuthClassic(uint block, KeyType keyType, in byte[] key)
+        public Status MifareAuthClassic(uint blockNo, KeyType keyType, in byte[] key)
         {
             // Empty or null keys throw instead of reaching the native call.
             if (key == null || key.Length == 0)
                 throw new ReaderException(ReaderErrors.NullableKey);
 
-            return Wrapper.mf_auth_cls(block, keyType, key);
+            return Wrapper.mf_auth_cls(blockNo, keyType, key);
         }
 
         public Status MifarePlusAuthAes(uint keyNo, in byte[] key)

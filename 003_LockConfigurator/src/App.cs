@@ -115,7 +115,7 @@ namespace LockConfigurator
 
             services.AddSingleton<LockConfigurator.Models.CardWorkerHelper>();
 
-            services.AddTransient<ELock7001LockHistoryTab>();
+            services.AddTransient<ViewModels.ELock7001LockHistoryTab>();
             services.AddTransient<ELock7001LockInformationTab>();
             services.AddTransient<ELock7001ConfigureLockTab>();
             services.AddTransient<ELock7001ConfigPage>();

@@ -6,7 +6,7 @@ namespace Util
     public static class Converters
     {
         // バイト配列文字列→バイト配列 (0-F)に対応
-        public static byte[] StringToByteArray(string hex)
+        public static byte[] StringToByteArray(this string hex)
         {
             if ((hex != null) && (0 < hex.Length))
             {
@@ -24,7 +24,7 @@ namespace Util
 
 
         // バイト配列→バイト配列文字列 (0-F)に対応
-        public static string ByteArrayToString(byte[] array)
+        public static string ByteArrayToString(this byte[] array)
         {
             if (array != null)
             {
@@ -36,7 +36,7 @@ namespace Util
             return null;
         }
 
-        public static string IntToHex(ulong val)
+        public static string IntToHex(this ulong val)
         {
             var rtn = val.ToString("x");
             // Lowercase output padded to whole bytes, e.g. 0xABC gives "abc", then "0abc"; zero

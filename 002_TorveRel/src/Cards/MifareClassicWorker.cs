@@ -3,8 +3,6 @@ using TorveRel.Native;
 using TorveRel.Properties;
 using Microsoft.Extensions.Logging;
 using System;
-using static TorveRel.Native.ErrorCodes;
-using static TorveRel.Native.UnifiedApi;
 
 namespace TorveRel.Cards
 {

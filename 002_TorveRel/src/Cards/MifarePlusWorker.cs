@@ -4,8 +4,6 @@ using TorveRel.Properties;
 using Microsoft.Extensions.Logging;
 using System;
 
-using static TorveRel.Native.ErrorCodes;
-using static TorveRel.Native.UnifiedApi;
 
 namespace TorveRel.Cards
 {

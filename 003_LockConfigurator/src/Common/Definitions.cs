@@ -27,6 +27,17 @@ namespace LockConfigurator.Common
         /// </summary>
         public const byte RENT_BLOCK = 52;
         /// <summary>
+        /// блоки данных сектора CARD_SECTOR: настройки / аренда
+        /// </summary>
+        public const byte SETTINGS_SECTOR_BLOCK_FST = RENT_BLOCK;
+        public const byte SETTINGS_SECTOR_BLOCK_SND = RENT_BLOCK + 1;
+        public const byte SETTINGS_SECTOR_BLOCK_THD = RENT_BLOCK + 2;
+        /// <summary>
+        /// блоки клиентской карты: сейф и шкафчик
+        /// </summary>
+        public const byte CLIENT_SECTOR_BLOCK = SAFE_BLOCK;
+        public const byte CLIENT_SECTOR_BLOCK_GEN = LOCKER_BLOCK;
+        /// <summary>
         /// константы, в которых зашифрованы данные карты
         /// </summary>
         public static readonly byte[] POCKET_CONSTANTS = { 72, 78, 49 };

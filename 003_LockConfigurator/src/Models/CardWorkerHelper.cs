@@ -514,7 +514,7 @@ namespace LockConfigurator.Models
 
         /// <summary>
         /// After marking the type, zeroes every data block from 128 through 245, skipping sector
-        /// trailers so access keys are not overwritten. Requires a reader card type of EventsLog,
+        /// trailers so access keys are not overwritten. Requires a reader card type of MifareClassic_4K,
         /// which CanEncoding enforces.
         /// </summary>
         public void EncodingHistoryCard()
@@ -631,16 +631,16 @@ namespace LockConfigurator.Models
         }
 
         /// <summary>
-        /// Maps the reader state to a card status: EFINDCARD means no card; any other error means a
+        /// Maps the reader state to a card status: CardNotFound means no card; any other error means a
         /// bad card.
         /// </summary>
         public CardStatus GetCardStatus(byte blk, in byte[] key)
         {
             ReaderErrors ex = CardDetector.GetCardWorker(out CardWorker cw);
-            if (ex == ReaderErrors.EOK)
+            if (ex == ReaderErrors.None)
                 return GetCardStatus(cw, blk, key);
 
-            if (ReaderErrors.EFINDCARD == ex)
+            if (ReaderErrors.CardNotFound == ex)
                 return CardStatus.CardNotFound;
 
             return CardStatus.BadCard;
@@ -681,6 +681,62 @@ namespace LockConfigurator.Models
         }
 
         /// <summary>
+        /// Clears a free-key binding: writes an empty block (with its CRC) and puts the factory
+        /// key back into the block's sector. Success is signalled by SuccessOperationException.
+        /// </summary>
+        public void ResetFreeKeyBlock(byte blk, byte[] accessKey)
+        {
+            var worker = CardDetector.GetCardWorker();
+            var param = new WriteBlockParams
+            {
+                blockNum = blk,
+                accessKey = accessKey
+            };
+            WriteFreeKeyBlock(worker, param, new byte[16]);
+            ResetClientSector(worker, blk, accessKey);
+
+            throw new SuccessOperationException(Resources.ExMsg_CardSuccessReset);
+        }
+
+        /// <summary>
+        /// Reads a history card: the counters from the first settings block, the lock records one
+        /// a block from block 128 on, then the packed card records right after them.
+        /// </summary>
+        public ELock7019History ReadHistory(byte[] accessKey)
+        {
+            var worker = CardDetector.GetCardWorker();
+            byte[] settings = null;
+            ReadRentBlock(worker, Definitions.SETTINGS_SECTOR_BLOCK_FST, accessKey, blk => settings = blk,
+                () => throw new InvalidOperationException(Resources.ExMsg_CrcError));
+            if (null == settings)
+                throw new InvalidOperationException(Resources.ExMsg_FailedReadBlock);
+            if ((byte)CardTypes.HistoryCard != settings[8])
+                throw new InvalidOperationException(Resources.ExMsg_UnableCardType);
+
+            var history = new ELock7019History
+            {
+                LockActionCount = settings[9],
+                CardApplyCount = settings[10]
+            };
+
+            int blockNum = 128;
+            for (int i = 0; i < history.LockActionCount; i++, blockNum++)
+            {
+                if (MifareUtil.IsSectorTrailer((uint)blockNum))
+                    blockNum++;
+                var record = ReadLockBlock(worker, blockNum, accessKey)
+                    ?? throw new InvalidOperationException(Resources.ExMsg_FailedReadBlock);
+                history.AddLockHistory(record);
+            }
+
+            if (MifareUtil.IsSectorTrailer((uint)blockNum))
+                blockNum++;
+            history.CardHistory = ReadCardHistoryBlocks(worker, blockNum, history.CardApplyCount, accessKey);
+
+            return history;
+        }
+
+        /// <summary>
         /// Known UIDs from the last settings read are checked first, so those cards are identified
         /// without any authentication. Only unknown cards are probed by content and have their data
         /// decoded.
@@ -688,7 +744,7 @@ namespace LockConfigurator.Models
         public CardInfo DetectCard()
         {
             ReaderErrors status = CardDetector.GetCardWorker(out CardWorker cw);
-            if (status != ReaderErrors.EOK)
+            if (status != ReaderErrors.None)
                 return new CardInfo(CardTypes.None, null);
 
             CardTypes card = DetectCardByUid(cw);
@@ -835,11 +891,11 @@ namespace LockConfigurator.Models
                     switch (blk[11] & StateMask)
                     {
                         case 0:
-                            setState(LockState.Closed);
+                            setState(LockState.Close);
                             break;
 
                         case 1:
-                            setState(LockState.Opened);
+                            setState(LockState.Open);
                             break;
 
                         default:
@@ -1024,6 +1080,22 @@ namespace LockConfigurator.Models
         }
 
         /// <summary>
+        /// Reads one block with the given key; null when the reader status is not Ok.
+        /// </summary>
+        private byte[] JustReadBlock(in CardWorker cw, int blockNum, in byte[] accessKey)
+        {
+            object meta = new MifareMeta
+            {
+                MifareGeneralBlock = (byte)blockNum,
+                key = accessKey,
+                data = null
+            };
+
+            var ex = cw.ReadData(ref meta);
+            return TorveRel.Native.Status.Ok == ex ? ((MifareMeta)meta).data : null;
+        }
+
+        /// <summary>
         /// Every write needs a key of exactly ACCESS_KEY_LEN (6) bytes. A null, empty or
         /// wrong-length key throws before the reader is touched.
         /// </summary>
@@ -1039,8 +1111,8 @@ namespace LockConfigurator.Models
                 data = blockData
             });
 
-            // Any reader status other than EOK is reported as a generic write failure.
-            if (Native.Status.EOK != ex)
+            // Any reader status other than Ok is reported as a generic write failure.
+            if (TorveRel.Native.Status.Ok != ex)
                 throw new InvalidOperationException(Resources.ExMsg_FailedWriteBlock);
         }
         #endregion
@@ -1092,7 +1164,7 @@ namespace LockConfigurator.Models
             if (cardType != card && CardTypes.None != card)
                 throw new InvalidOperationException(GetErrorByCardType(card));
 
-            if (CardTypes.HistoryCard == cardType && TorveRel.Cards.CardTypes.EventsLog != cw.CardType)
+            if (CardTypes.HistoryCard == cardType && TorveRel.Cards.CardTypes.MifareClassic_4K != cw.CardType)
                 throw new InvalidOperationException(Resources.ExMsg_FailedEncodingInvalidCardType);
 
             return true;

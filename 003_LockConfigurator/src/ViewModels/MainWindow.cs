@@ -4,7 +4,6 @@ using System.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using LockConfigurator.ViewModels.Navigation;
-using LockConfigurator.Data;
 using LockConfigurator.Models;
 using LockConfigurator.Properties;
 using LockConfigurator.Common;
@@ -195,7 +194,7 @@ namespace LockConfigurator.ViewModels
             catch (TorveRel.ReaderException e)
             {
                 // A reader that is already open counts as success.
-                bSuccess = e.Error == TorveRel.ReaderErrors.eErrAlreadyOpen;
+                bSuccess = e.Error == TorveRel.ReaderErrors.AllreadyAttached;
             }
             if (bSuccess)
             {
@@ -219,7 +218,7 @@ namespace LockConfigurator.ViewModels
             }
             catch (TorveRel.ReaderException e)
             {
-                bSuccess = e.Error == TorveRel.ReaderErrors.eErrAlreadyOpen;
+                bSuccess = e.Error == TorveRel.ReaderErrors.AllreadyAttached;
             }
             if (bSuccess == false)
             {
