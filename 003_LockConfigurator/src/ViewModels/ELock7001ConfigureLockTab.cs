@@ -466,6 +466,20 @@ namespace LockConfigurator.ViewModels
         /// </summary>
         private async Task OnWriteSettings(object p, CancellationToken ct)
         {
+            await WriteSettings(null);
+        }
+
+        /// <summary>
+        /// Programs several locks in a row: writes the settings like OnWriteSettings and, once the
+        /// write succeeded, steps LockNumber on by one for the next lock connected.
+        /// </summary>
+        private async Task OnWriteAll(object p, CancellationToken ct)
+        {
+            await WriteSettings(cfg => LockNumber = (cfg.LockNumber + 1).ToString());
+        }
+
+        private async Task WriteSettings(Action<ELock7001Config> onWritten)
+        {
             await HandleAction(async () => {
                 ELock7001Config cfg = new ELock7001Config();
 
@@ -508,8 +522,9 @@ namespace LockConfigurator.ViewModels
                     cfg.dateTime = CurrentTime.DateTime;
 
                     // WriteConfig takes cfg by ref, so the lock API may change the local config;
-                    // this code does not read it back afterwards.
+                    // only onWritten reads it back afterwards.
                     await Task.Run(() => _eLock.WriteConfig(ref cfg));
+                    onWritten?.Invoke(cfg);
 
                     MessageBox.Show(Resources.Message_ConfigWriteSuccess, Resources.WindowTitle_Success
                         , MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);

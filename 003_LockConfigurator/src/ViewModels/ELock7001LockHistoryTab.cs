@@ -1,4 +1,5 @@
 using Lock7001Api;
+using LockConfigurator.Models;
 using LockConfigurator.ViewModels.Navigation;
 using Microsoft.Win32;
 
@@ -155,7 +156,7 @@ namespace LockConfigurator.ViewModels
             }
         }
 
-        private void OnLockHistory(in List<ELock7001HistoryRecord> hist)
+        private void OnLockHistory(in List<LockHistory> hist)
         {
             // On an empty result, any previously shown history is kept instead of being cleared.
             if (hist == null || 0 >= hist.Count)
@@ -184,7 +185,7 @@ namespace LockConfigurator.ViewModels
             public string Time { get; }
             public string CardUid { get; }
 
-            public HistoryRecordVM(ELock7001HistoryRecord r) : this(r.State, r.TimeUtsSecs, r.CardUid)
+            public HistoryRecordVM(LockHistory r) : this(r.State, r.TimeUtsSecs, r.CardUid)
             {
 
             }
@@ -192,19 +193,19 @@ namespace LockConfigurator.ViewModels
             /// Formatting is done once here, so the saved file matches the grid exactly, including
             /// local time zone and culture.
             /// </summary>
-            public HistoryRecordVM(ELock7001HistoryRecord.States s,long timeUtsSec, in byte[] cardUid)
+            public HistoryRecordVM(LockHistory.States s,long timeUtsSec, in byte[] cardUid)
             {
-                var StateToStr = new Func<ELock7001HistoryRecord.States, string>((ELock7001HistoryRecord.States state) =>
+                var StateToStr = new Func<LockHistory.States, string>((LockHistory.States state) =>
                 {
                     switch (state)
                     {
-                        case ELock7001HistoryRecord.States.OpenByUser:
+                        case LockHistory.States.OpenByUser:
                             return LockConfigurator.Properties.Resources.LockHistoryState_OpenByUser;
-                        case ELock7001HistoryRecord.States.CloseByUser:
+                        case LockHistory.States.CloseByUser:
                             return LockConfigurator.Properties.Resources.LockHistoryState_CloseByUser;
-                        case ELock7001HistoryRecord.States.OpenByMaster:
+                        case LockHistory.States.OpenByMaster:
                             return LockConfigurator.Properties.Resources.LockHistoryState_OpenByMaster;
-                        case ELock7001HistoryRecord.States.CloseByMaster:
+                        case LockHistory.States.CloseByMaster:
                             return LockConfigurator.Properties.Resources.LockHistoryState_CloseByMaster;
                         default:
                             return string.Empty;
