@@ -8,7 +8,7 @@
  * then the blocks, 16 bytes each (64 for 1K, 256 for 4K). The file is read again on every
  * connect/select, and every successful block write is saved back to it at once.
  *
- * Build: cc -shared -fPIC -O2 -o libtorverel_x32.so torverel.c
+ * Build: cc -shared -fPIC -O2 -o torverel_x32.so torverel.c (TorveRel.csproj does this)
  */
 #include <stdint.h>
 #include <stdio.h>
