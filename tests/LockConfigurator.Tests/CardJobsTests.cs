@@ -41,6 +41,7 @@ namespace LockConfigurator.Tests
         private const string CardFile = "torverel_card.bin";
         private static readonly byte[] Key = { 0x11, 0x22, 0x33, 0x44, 0x55, 0x66 };
         private static readonly byte[] Uid = { 0x04, 0xA1, 0xB2, 0xC3, 0xD4, 0xE5, 0xF6 };
+        private static readonly byte[] AdminUid = { 0x3C, 0x4D, 0x5E, 0x6F };
 
         private readonly IServiceProvider _provider;
 
@@ -65,31 +66,33 @@ namespace LockConfigurator.Tests
         /// <summary>
         /// A blank card in the field: UID, SAK, then the blocks with factory trailers.
         /// </summary>
-        private static void PutCard(bool fourK = false)
+        private static void PutCard(bool fourK = false, byte[] uid = null)
         {
+            uid ??= Uid;
             int blocks = fourK ? 256 : 64;
-            var image = new byte[2 + Uid.Length + blocks * 16];
-            image[0] = (byte)Uid.Length;
-            Uid.CopyTo(image, 1);
-            image[1 + Uid.Length] = (byte)(fourK ? 0x18 : 0x08);
+            var image = new byte[2 + uid.Length + blocks * 16];
+            image[0] = (byte)uid.Length;
+            uid.CopyTo(image, 1);
+            image[1 + uid.Length] = (byte)(fourK ? 0x18 : 0x08);
             for (uint blk = 0; blk < blocks; blk++)
             {
                 if (MifareUtil.IsSectorTrailer(blk))
                     new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0x07, 0x80, 0x69, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF }
-                        .CopyTo(image, 2 + Uid.Length + blk * 16);
+                        .CopyTo(image, 2 + uid.Length + blk * 16);
             }
             File.WriteAllBytes(CardFile, image);
         }
 
         private static byte[] ReadBlock(int blk)
         {
-            return File.ReadAllBytes(CardFile).Skip(2 + Uid.Length + blk * 16).Take(16).ToArray();
+            var image = File.ReadAllBytes(CardFile);
+            return image.Skip(2 + image[0] + blk * 16).Take(16).ToArray();
         }
 
         private static void WriteBlock(int blk, byte[] data)
         {
             var image = File.ReadAllBytes(CardFile);
-            data.CopyTo(image, 2 + Uid.Length + blk * 16);
+            data.CopyTo(image, 2 + image[0] + blk * 16);
             File.WriteAllBytes(CardFile, image);
         }
 
@@ -388,6 +391,35 @@ namespace LockConfigurator.Tests
             var refused = Assert.Throws<InvalidOperationException>(() => Helper().ReadSettingsCard());
 
             Assert.Equal(Resources.ExMsg_CrcError, refused.Message);
+        }
+
+        [Fact]
+        public void DetectCard_WithShorterStoredAdminUid_DetectsByContent()
+        {
+            PutCard();
+            Assert.Throws<SuccessOperationException>(() => Helper().EncodingBattaryCard());
+            var helper = Helper();
+            helper.AdminCardId1 = AdminUid;
+
+            Assert.Equal(CardTypes.BattaryCard, helper.DetectCard().CardType);
+        }
+
+        [Fact]
+        public void Encoding_OverAdminCardReadFromSettingsCard_IsRefused()
+        {
+            PutCard();
+            var writer = Helper();
+            writer.AdminCardId1 = AdminUid;
+            writer.AdminCardId2 = new byte[] { 8, 9, 10, 11, 12, 13, 14 };
+            writer.ProgrammingCardId = new byte[] { 21, 22, 23, 24, 25, 26, 27 };
+            Assert.Throws<SuccessOperationException>(() => writer.EncodingSettingsCard(uid => true));
+            var reader = ActivatorUtilities.CreateInstance<CardWorkerHelper>(_provider);
+            Assert.Throws<SuccessOperationException>(() => reader.ReadSettingsCard());
+            PutCard(uid: AdminUid);
+
+            var refused = Assert.Throws<InvalidOperationException>(() => reader.EncodingTimeCard());
+
+            Assert.Equal(Resources.ExMsg_FailedEncodingUidAsAdminCard, refused.Message);
         }
 
         [Fact]

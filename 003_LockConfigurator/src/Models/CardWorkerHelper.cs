@@ -762,24 +762,33 @@ namespace LockConfigurator.Models
         }
 
         /// <summary>
-        /// Comparison uses the detected UID's length, so a stored ID is matched on its leading
-        /// bytes only. Settings wins over programming, which wins over admin.
+        /// Settings wins over programming, which wins over admin.
         /// </summary>
         private CardTypes DetectCardByUid(in CardWorker cw)
         {
             byte[] uid = cw.Uid;
             var card = CardTypes.None;
 
-            if(null != SettingsCardUid && ArrayExtend.Cmp(uid, SettingsCardUid, uid.Length))
+            if(IsSameUid(uid, SettingsCardUid))
                 card = CardTypes.SettingsCard;
-            else if (null != ProgrammingCardId && ArrayExtend.Cmp(uid, ProgrammingCardId, uid.Length))
+            else if (IsSameUid(uid, ProgrammingCardId))
                 card = CardTypes.ProgramCard;
-            else if (null != AdminCardId1 && ArrayExtend.Cmp(uid, AdminCardId1, uid.Length))
+            else if (IsSameUid(uid, AdminCardId1))
                 card = CardTypes.AdminCard;
-            else if(null != AdminCardId2 && ArrayExtend.Cmp(uid, AdminCardId2, uid.Length))
+            else if(IsSameUid(uid, AdminCardId2))
                 card = CardTypes.AdminCard;
 
             return card;
+        }
+
+        /// <summary>
+        /// Comparison uses the detected UID's length, so a stored ID is matched on its leading
+        /// bytes only (a 4-byte UID read back from a settings card is padded with zeros to 7). A
+        /// stored ID shorter than the UID cannot be that card.
+        /// </summary>
+        private static bool IsSameUid(byte[] uid, byte[] storedId)
+        {
+            return null != storedId && storedId.Length >= uid.Length && ArrayExtend.Cmp(uid, storedId, uid.Length);
         }
 
         /// <summary>
@@ -1172,12 +1181,12 @@ namespace LockConfigurator.Models
 
         private bool IsAdminCard(byte[] uid)
         {
-            return ArrayExtend.IsEq(uid, AdminCardId1) || ArrayExtend.IsEq(uid, AdminCardId2);
+            return IsSameUid(uid, AdminCardId1) || IsSameUid(uid, AdminCardId2);
         }
 
         private bool IsProgrammingCard(byte[] uid)
         {
-            return ArrayExtend.IsEq(uid, ProgrammingCardId);
+            return IsSameUid(uid, ProgrammingCardId);
         }
 
         /// <summary>

@@ -456,7 +456,7 @@ namespace LockConfigurator.ViewModels
                     System.Windows.MessageBoxImage.Asterisk, 
                     System.Windows.MessageBoxResult.OK);
             }
-            catch (ReaderException ex)
+            catch (Exception ex) when (ex is ReaderException || ex is InvalidOperationException)
             {
                 //MSG 10 Ошибка во время работы с картой. Проверьте нахождение карты на считывателе. Повторите операцию
                 System.Windows.MessageBox.Show(

@@ -589,6 +589,7 @@ public class ELock7019ConfigureLockTab : BaseViewModel, INavigatable
             // revalidates.
             CardWorkerHelper.ReadSettingsCard(() =>
             {
+                OnPropertyChanged(nameof(BlockNumber));
                 OnPropertyChanged(nameof(FromLockNumber));
                 OnPropertyChanged(nameof(ToLockNumber));
                 OnPropertyChanged(nameof(WorkingMode));
