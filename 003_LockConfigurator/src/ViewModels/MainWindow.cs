@@ -55,14 +55,16 @@ namespace LockConfigurator.ViewModels
         {
             _watcher     = watcher;
             // Watcher events carry the port name; the handlers decide whether it matters for the
-            // current page.
+            // current page. They arrive on WMI's threads and are posted to the UI thread that builds
+            // this view model, so the pages they navigate to, and their timers, belong to it.
+            var uiContext = SynchronizationContext.Current;
             _watcher.DeviceArrivedEvent += (s, e) =>
             {
-                OnDeviceArrived(e.PortName);
+                uiContext.Post(_ => OnDeviceArrived(e.PortName), null);
             };
             _watcher.DeviceRemovedEvent += (s, e) =>
             {
-                OnDeviceRemoved(e.PortName);
+                uiContext.Post(_ => OnDeviceRemoved(e.PortName), null);
             };
             //--
             _reader = reader;
