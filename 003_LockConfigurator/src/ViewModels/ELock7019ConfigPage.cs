@@ -83,6 +83,8 @@ namespace LockConfigurator.ViewModels
         }
         public void OnNavigatedFrom(object parameter)
         {
+            // The current tab's card detection stops with the page.
+            (_currentTab?.Content as INavigatable)?.OnNavigatedFrom(null);
         }
         //
         // Private:
