@@ -3,6 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.IO.Ports;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -106,6 +107,7 @@ namespace LockConfigurator.ViewModels
             LockInformationContext = _serviceProvider.GetRequiredService<ELock7001LockInformationTab>();
             ConfigureLockContext = _serviceProvider.GetRequiredService<ELock7001ConfigureLockTab>();
             LockHistoryContext = _serviceProvider.GetRequiredService<ELock7001LockHistoryTab>();
+            InitConnections();
 
 
             Tabs = new()
@@ -140,6 +142,26 @@ namespace LockConfigurator.ViewModels
         {
         }
         #endregion Public Methods
+
+        #region Private Methods
+        /// <summary>
+        /// The tabs share one ELock7001, whose Open closes the port in use, so the page is disabled
+        /// while any of them talks to the lock.
+        /// </summary>
+        private void InitConnections()
+        {
+            PropertyChangedEventHandler onBusyChanged = (s, e) =>
+            {
+                if (e.PropertyName == nameof(ELock7001ConfigureLockTab.IsBusy))
+                {
+                    IsEnabled = !(LockInformationContext.IsBusy || ConfigureLockContext.IsBusy || LockHistoryContext.IsBusy);
+                }
+            };
+            LockInformationContext.PropertyChanged += onBusyChanged;
+            ConfigureLockContext.PropertyChanged += onBusyChanged;
+            LockHistoryContext.PropertyChanged += onBusyChanged;
+        }
+        #endregion Private Methods
 
     }
 }
