@@ -66,13 +66,25 @@ namespace System.Management
             }
 
             // Handlers run on the timer thread, outside the lock, as WMI raises events on its own threads.
+            // As WMI's sink does, what a handler throws is dropped (here written to standard error),
+            // and the other handlers still get the event.
             foreach (var entity in changed)
             {
                 var newEvent = new ManagementBaseObject(new Dictionary<string, object>
                 {
                     ["TargetInstance"] = PnpEntities.ToObject(entity),
                 });
-                EventArrived?.Invoke(this, new EventArrivedEventArgs(newEvent));
+                foreach (var handler in EventArrived?.GetInvocationList() ?? Array.Empty<Delegate>())
+                {
+                    try
+                    {
+                        ((EventArrivedEventHandler)handler)(this, new EventArrivedEventArgs(newEvent));
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.Error.WriteLine(ex);
+                    }
+                }
             }
         }
     }
