@@ -70,15 +70,15 @@ namespace System.Management
             // and the other handlers still get the event.
             foreach (var entity in changed)
             {
-                var newEvent = new ManagementBaseObject(new Dictionary<string, object>
+                var args = new EventArrivedEventArgs(new ManagementBaseObject(new Dictionary<string, object>
                 {
                     ["TargetInstance"] = PnpEntities.ToObject(entity),
-                });
+                }));
                 foreach (var handler in EventArrived?.GetInvocationList() ?? Array.Empty<Delegate>())
                 {
                     try
                     {
-                        ((EventArrivedEventHandler)handler)(this, new EventArrivedEventArgs(newEvent));
+                        ((EventArrivedEventHandler)handler)(this, args);
                     }
                     catch (Exception ex)
                     {
