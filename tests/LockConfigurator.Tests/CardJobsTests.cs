@@ -212,6 +212,21 @@ namespace LockConfigurator.Tests
         }
 
         [Fact]
+        public void ResetFreeKeyBlock_WhereTheTrailerWantsKeyB_LogsInWithTheCardsKeyB()
+        {
+            PutCard();
+            SetSectorKey(62, Key);
+            // Trailer condition 4: the keys are rewritten under key B.
+            var trailer = ReadBlock(63);
+            new byte[] { 0xF7, 0x8F, 0x00 }.CopyTo(trailer, 6);
+            WriteBlock(63, trailer);
+
+            Assert.Throws<SuccessOperationException>(() => Helper().ResetFreeKeyBlock(62, Key));
+
+            Assert.Equal(Constants.MifareDefaultKey.Take(6), ReadBlock(63).Skip(10));
+        }
+
+        [Fact]
         public void RentClientCard_IsEncodedAndDetectedWithLocksAndValidity()
         {
             PutCard();

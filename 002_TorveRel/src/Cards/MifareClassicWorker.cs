@@ -40,7 +40,7 @@ namespace TorveRel.Cards
             // has a user key goes straight to the data write.
             if (CheckDefaultKey(mifareMeta.MifareGeneralBlock))
             {
-                status = WriteNewKeys(mifareMeta.MifareGeneralBlock, mifareMeta.key);
+                status = WriteNewKeys(mifareMeta.MifareGeneralBlock, mifareMeta.key, Constants.MifareDefaultKey);
             }
 
             // Empty or null data counts as a key-only request. The key replacement status is
@@ -212,7 +212,7 @@ namespace TorveRel.Cards
                 throw new ReaderException(ReaderErrors.BlockAuthFailed);
             }
 
-            return WriteNewKeys(mifareMeta.MifareGeneralBlock, Constants.MifareDefaultKey);
+            return WriteNewKeys(mifareMeta.MifareGeneralBlock, Constants.MifareDefaultKey, mifareMeta.key);
         }
 
         #region Private Methods
@@ -239,11 +239,11 @@ namespace TorveRel.Cards
         /// <summary>
         /// Writes the same key as key A and key B into the sector trailer of the block's sector,
         /// with fixed access bytes between them. Access is judged by the trailer's condition,
-        /// accessBytes[3].
+        /// accessBytes[3]; where it needs key B, the login uses the card's current key.
         /// </summary>
-        private Status WriteNewKeys(uint blk, byte[] key)
+        private Status WriteNewKeys(uint blk, byte[] key, byte[] currentKey)
         {
-            if (Constants.MifareDefaultKey == key)
+            if (ArrayExtend.Cmp(key, currentKey, 6))
             {
                 _logger.LogWarning("mifare classic: write new keys failed: User key is equal with default.");
             }
@@ -267,7 +267,7 @@ namespace TorveRel.Cards
                 status = _reader.MifareAuthClassic(
                     blockNo: blk,
                     keyType: KeyType.MfrKeyB,
-                    key: Constants.MifareDefaultKey);
+                    key: currentKey);
                 if (status != Status.Ok)
                 {
                     _logger.LogWarning("mifare classic: write new keys failed: Failed to log in to the block.");

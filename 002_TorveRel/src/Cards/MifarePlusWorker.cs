@@ -295,10 +295,10 @@ namespace TorveRel.Cards
             if (status == Status.Ok)
             {
                 status = _reader.CardConnect(out _, Uid);
-            }
-            if (status != Status.Ok)
-            {
-                status = _reader.CardConnect(out _, Uid);
+                if (status != Status.Ok)
+                {
+                    status = _reader.CardConnect(out _, Uid);
+                }
             }
             if (status != Status.Ok)
             {
@@ -467,9 +467,7 @@ namespace TorveRel.Cards
 
         private Status GetAccessBytes (in MifareMeta mifareMeta, out byte[] accessBytes)
         {
-            // The trailer is taken as the general block with its two low bits set, which is the
-            // 4-block-sector layout. Block 9 gives trailer 11.
-            uint trailerBlk = mifareMeta.MifareGeneralBlock | 3u;
+            uint trailerBlk = MifareUtil.GetSectorTrailer(mifareMeta.MifareGeneralBlock);
             var status = _reader.MifareReadBlock(trailerBlk, out byte[] bytes);
             if (status != Status.Ok)
             {
