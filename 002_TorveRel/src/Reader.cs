@@ -26,12 +26,13 @@ namespace TorveRel
         }
 
         /// <summary>
-        /// Close runs from the finalizer as well, which also resets the mode and plays the detach
-        /// signal.
+        /// Close runs from the finalizer as well when the reader is still open, which also resets
+        /// the mode and plays the detach signal.
         /// </summary>
         ~Reader()
         {
-            Close();
+            if (IsOpen)
+                Close();
         }
 
         public static Reader Create(IServiceProvider provider)
@@ -80,8 +81,18 @@ namespace TorveRel
             if (stat == Status.Ok)
             {
                 // The mutex is created after the attach succeeds; its constructor throws
-                // AllreadyAttached if a mutex with that name already exists.
-                _mutex = new ReaderMutex();
+                // AllreadyAttached if a mutex with that name already exists. A reader open here
+                // keeps its attachment; any other attach just made is released.
+                try
+                {
+                    _mutex = new ReaderMutex();
+                }
+                catch (ReaderException)
+                {
+                    if (!IsOpen)
+                        Wrapper.elrolia_detach();
+                    throw;
+                }
                 if (indicate)
                     AppliedIndication();
             }

@@ -5,18 +5,21 @@ namespace TorveRel
 {
     internal class ReaderMutex : IDisposable
     {
-        public Guid InstanceId { get; } = Guid.NewGuid();
+        public Guid InstanceId { get; } = new Guid("5d0c8f3e-7a41-4b9e-9c2d-1f6a3e8b7c50");
         private bool _createdNew = false;
         private bool _disposed = false;
         private Mutex _mutex = null;
 
         public ReaderMutex()
         {
-            // Named system mutex; the name comes from a new Guid for each instance.
+            // Named system mutex; every instance takes the same fixed name, so a second one, in
+            // this process or another, finds the first.
             _mutex = new Mutex(false, InstanceId.ToString(), out _createdNew);
 
             if (!_createdNew)
             {
+                // Let go of the first one's mutex, so it is gone once that one is disposed.
+                _mutex.Dispose();
                 throw new ReaderException(ReaderErrors.AllreadyAttached);
             }
         }

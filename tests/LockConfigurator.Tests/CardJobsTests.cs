@@ -227,6 +227,21 @@ namespace LockConfigurator.Tests
         }
 
         [Fact]
+        public void Reader_StillPlugged_OpensAgainAsAlreadyAttached()
+        {
+            // The program opens the reader again on every device removal to see if it is still there.
+            var reader = _provider.GetRequiredService<Reader>();
+
+            var again = Assert.Throws<ReaderException>(() => reader.Open());
+
+            Assert.Equal(ReaderErrors.AllreadyAttached, again.Error);
+            Assert.True(reader.IsOpen);
+            // Unplugged and plugged in again, it opens anew.
+            reader.Close();
+            Assert.True(reader.Open());
+        }
+
+        [Fact]
         public void RentClientCard_IsEncodedAndDetectedWithLocksAndValidity()
         {
             PutCard();
