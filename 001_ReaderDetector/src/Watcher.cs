@@ -50,9 +50,10 @@ namespace ReaderDetector
                 _logger.LogInformation("Device removed");
                 var comPort = OnPortChangedEvent((ManagementBaseObject)e.NewEvent["TargetInstance"]);
                 DeviceRemovedEvent?.Invoke(this, new DeviceEventArgs(comPort));
-                // Clearing the remembered port lets SearchDevice report the same port again after
-                // the device returns.
-                _currentDevice = null;
+                // Clearing the remembered port when the device goes lets SearchDevice report the
+                // same port again after it returns.
+                if (comPort != null)
+                    _currentDevice = null;
             });
         }
 
@@ -76,9 +77,10 @@ namespace ReaderDetector
 
         public string SearchDevice()
         {
-            var searcher = new ManagementObjectSearcher("root\\CIMV2", SEARCHER_WQL_STR);
+            using var searcher = new ManagementObjectSearcher("root\\CIMV2", SEARCHER_WQL_STR);
+            using var results = searcher.Get();
 
-            foreach (var queryObj in searcher.Get())
+            foreach (var queryObj in results)
             {
                 var obj = queryObj as ManagementObject;
                 var comPort = OnPortChangedEvent(obj);

@@ -9,15 +9,33 @@ namespace System.Management
     /// Answers every query with the Win32_PnPEntity rows of the device table, whatever the scope
     /// and query say.
     /// </summary>
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         public ManagementObjectSearcher(string scope, string queryString)
         {
         }
 
-        public IEnumerable<ManagementBaseObject> Get()
+        public ManagementObjectCollection Get()
         {
-            return PnpEntities.Read().Select(PnpEntities.ToObject).ToList();
+            return new ManagementObjectCollection(PnpEntities.Read().Select(PnpEntities.ToObject));
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    /// <summary>
+    /// The rows of one query; here they hold nothing to release.
+    /// </summary>
+    public class ManagementObjectCollection : List<ManagementBaseObject>, IDisposable
+    {
+        public ManagementObjectCollection(IEnumerable<ManagementBaseObject> rows) : base(rows)
+        {
+        }
+
+        public void Dispose()
+        {
         }
     }
 
