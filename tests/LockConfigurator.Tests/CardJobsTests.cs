@@ -262,6 +262,23 @@ namespace LockConfigurator.Tests
         }
 
         [Fact]
+        public void RentClientCard_WithBadSecondBlock_IsDetectedWithoutData()
+        {
+            PutCard();
+            var helper = Helper(WorkMode.Rent);
+            helper.LockList.Add(5);
+            Assert.Throws<SuccessOperationException>(() => helper.EncodingRentClientCard());
+            var block = ReadBlock(53);
+            block[0] ^= 0xFF;
+            WriteBlock(53, block);
+
+            var card = Helper(WorkMode.Rent).DetectCard();
+
+            Assert.Equal(CardTypes.ClientCard, card.CardType);
+            Assert.Null(card.CardData);
+        }
+
+        [Fact]
         public void AdminCard_IsEncodedAndDetectedWithValidity()
         {
             PutCard();

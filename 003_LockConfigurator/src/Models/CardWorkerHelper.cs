@@ -820,7 +820,8 @@ namespace LockConfigurator.Models
            
         /// <summary>
         /// Free-key mode only decodes client cards. Rent mode decodes client, time and admin cards
-        /// from the AccessKey blocks. Anything else, or an unreadable first block, yields null.
+        /// from the AccessKey blocks. Anything else, or an unreadable first block (or a client
+        /// card's unreadable second block), yields null.
         /// </summary>
         private IClientData UpdateCardData(in CardWorker cw, CardTypes card)
         {
@@ -841,7 +842,7 @@ namespace LockConfigurator.Models
                 if (CardTypes.ClientCard == card)
                 {
                     byte[][] block = { blk, ReadRentBlock(cw, Definitions.SETTINGS_SECTOR_BLOCK_SND, AccessKey) };
-                    return OnRentModeClientCard(block);
+                    return null == block[1] ? null : OnRentModeClientCard(block);
                 }                   
                 if (CardTypes.TimeCard == card)
                     return OnRentModeTimeCard(new byte[][] { blk });
