@@ -362,7 +362,7 @@ public class ELock7019ConfigureLockTab : BaseViewModel, INavigatable
     }
     /// <summary>
     /// Checks the three card IDs for duplicates and format together, since any one setter can make
-    /// another field valid or invalid.
+    /// another field valid or invalid; once all three are valid they are all stored.
     /// </summary>
     bool ValidateCardUid()
     {
@@ -411,19 +411,25 @@ public class ELock7019ConfigureLockTab : BaseViewModel, INavigatable
             AddError(nameof(AdminCardId2), Resources.FailedDoublicateCardUidMessage);
             valid = false;
         }
-        // A field already marked duplicate is not checked again for format. Each later check
-        // overwrites valid, so the result reflects only the last field checked.
+        // A field already marked duplicate is not checked again for format. Each check can only
+        // clear valid, so a bad field makes the result false whichever field it is.
         if (!HaveError(nameof(ProgrammingCardId)))
         {
-            valid = ValidateHexString(nameof(ProgrammingCardId), ProgrammingCardId) && ValidateUidLen(nameof(ProgrammingCardId), ProgrammingCardId);
+            valid &= ValidateHexString(nameof(ProgrammingCardId), ProgrammingCardId) && ValidateUidLen(nameof(ProgrammingCardId), ProgrammingCardId);
         }
         if (!HaveError(nameof(AdminCardId1)))
         {
-            valid = ValidateHexString(nameof(AdminCardId1), AdminCardId1) && ValidateUidLen(nameof(AdminCardId1), AdminCardId1);
+            valid &= ValidateHexString(nameof(AdminCardId1), AdminCardId1) && ValidateUidLen(nameof(AdminCardId1), AdminCardId1);
         }
         if (!HaveError(nameof(AdminCardId2)))
         {
-            valid = ValidateHexString(nameof(AdminCardId2), AdminCardId2) && ValidateUidLen(nameof(AdminCardId2), AdminCardId2);
+            valid &= ValidateHexString(nameof(AdminCardId2), AdminCardId2) && ValidateUidLen(nameof(AdminCardId2), AdminCardId2);
+        }
+        if (valid)
+        {
+            CardWorkerHelper.ProgrammingCardId = Converters.StringToByteArray(_programmingCardId!);
+            CardWorkerHelper.AdminCardId1 = Converters.StringToByteArray(_adminCardId1!);
+            CardWorkerHelper.AdminCardId2 = Converters.StringToByteArray(_adminCardId2!);
         }
         return valid;
     }
