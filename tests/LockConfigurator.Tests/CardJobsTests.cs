@@ -1,10 +1,13 @@
 using LockConfigurator.Common;
 using LockConfigurator.Models;
 using LockConfigurator.Properties;
+using LockConfigurator.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using TorveRel;
 using TorveRel.Cards;
 using Util;
@@ -192,6 +195,34 @@ namespace LockConfigurator.Tests
             Assert.Equal(LockState.Close, data.LockerState);
             Assert.Equal(0, data.SafeNumber);
             Assert.Equal(LockState.None, data.SafeState);
+        }
+
+        [Fact]
+        public async Task CardCheckTab_ClientCardLifted_HidesItsData()
+        {
+            PutCard();
+            var helper = Helper();
+            Assert.Throws<SuccessOperationException>(() => helper.EncodingFreeKeyClientCard());
+            var tab = new ELock7019CardCheckTab(_provider.GetRequiredService<ILogger<ELock7019ConfigureLockTab>>(), helper);
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+
+            tab.OnNavigatedTo(null);
+            try
+            {
+                while (!tab.HaveData && DateTime.UtcNow < deadline)
+                    await Task.Delay(50);
+                Assert.True(tab.HaveData);
+                File.Delete(CardFile);
+                while (CardTypes.None != tab.CardType && DateTime.UtcNow < deadline)
+                    await Task.Delay(50);
+
+                Assert.Equal(CardTypes.None, tab.CardType);
+                Assert.False(tab.HaveData);
+            }
+            finally
+            {
+                tab.OnNavigatedFrom(null);
+            }
         }
 
         [Fact]

@@ -323,10 +323,10 @@ namespace LockConfigurator.ViewModels
 
                 // Пустая карта или не поддерживаемый тип карт
                 if ((CardTypes.None == card.CardType) && 
-                    (!string.IsNullOrEmpty(ReadCardMessage)))
+                    (HaveData || !string.IsNullOrEmpty(ReadCardMessage)))
                 {
-                    // For a card of type None this branch runs only while a message is shown, so
-                    // the screen is cleared once and later empty polls leave it as it is.
+                    // For a card of type None this branch runs only while data or a message is
+                    // shown, so the screen is cleared once and later empty polls leave it as it is.
                     if (HaveData)
                     {
                         HaveData = false;
