@@ -421,9 +421,13 @@ namespace LockConfigurator.ViewModels
                     CardType = card.CardType;
                 }
                 // Restarts the timer even though this handler never stops it, so a poll that ends
-                // on any path leaves the timer running.
-                _captureTimer.Start();
-                _state = TabStates.FreeState;
+                // on any path leaves the timer running; unless a clear began during the poll: it
+                // has stopped the timer and set RwState, and restarts polling when it is done.
+                if (TabStates.DetectState == _state)
+                {
+                    _captureTimer.Start();
+                    _state = TabStates.FreeState;
+                }
             }
 
         }
