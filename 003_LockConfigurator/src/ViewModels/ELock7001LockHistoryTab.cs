@@ -143,15 +143,22 @@ namespace LockConfigurator.ViewModels
             var sfd = new SaveFileDialog { Filter = "CSV файл (*.csv)|*.csv|Текстовый файл (*.txt)|*.txt" };
             if(sfd.ShowDialog()==true)
             {
-                // StreamWriter uses UTF-8 without a BOM and overwrites an existing file.
-                using (StreamWriter sw = new StreamWriter(sfd.FileName))
+                try
                 {
-                    foreach (HistoryRecordVM hrec in History)
+                    // StreamWriter uses UTF-8 without a BOM and overwrites an existing file.
+                    using (StreamWriter sw = new StreamWriter(sfd.FileName))
                     {
-                        // Fields are not quoted, so a ';' inside a localized state text would
-                        // shift the columns.
-                        sw.WriteLine(hrec.State + ";" + hrec.Time + ";" + hrec.CardUid);
+                        foreach (HistoryRecordVM hrec in History)
+                        {
+                            // Fields are not quoted, so a ';' inside a localized state text would
+                            // shift the columns.
+                            sw.WriteLine(hrec.State + ";" + hrec.Time + ";" + hrec.CardUid);
+                        }
                     }
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    MessageBox.Show(ex.Message, LockConfigurator.Properties.Resources.ErrorWindowTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
             }
         }
