@@ -114,9 +114,12 @@ namespace LockConfigurator.ViewModels
             _deviceType = DeviceTypes.ELock7001;
             //--
             _watcher.DeviceId = ELock7001IdStr;
-            // The ELock7001 page opens at once without a port name, unlike the ELock7019 path
-            // which waits for its reader.
-            NavigateToELock7001ConfigPagePage();
+            // A lock already plugged in opens the ELock7001 page on its port; else the page opens at
+            // once without a port name, unlike the ELock7019 path which waits for its reader.
+            if (!SearchDeviceHere())
+            {
+                NavigateToELock7001ConfigPagePage();
+            }
         }
         private void OnSearchDeviceTimeot()
         {
