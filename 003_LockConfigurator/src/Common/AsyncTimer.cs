@@ -164,9 +164,9 @@ namespace LockConfigurator.Common
                 try
                 {
                     Tick?.Invoke(this, EventArgs.Empty);
-                    if (TickAsync != null && _cts != null)
+                    if (TickAsync != null && !token.IsCancellationRequested)
                     {
-                        await TickAsync.Invoke(this, EventArgs.Empty, _cts.Token);
+                        await TickAsync.Invoke(this, EventArgs.Empty, token);
                     }
                 }
                 catch (OperationCanceledException)
