@@ -18,7 +18,7 @@ namespace TorveRel
 
             if (!_createdNew)
             {
-                // Let go of the first one's mutex, so it is gone once that one is disposed.
+                // Close this handle on the first one's mutex, so the mutex goes when that one is disposed.
                 _mutex.Dispose();
                 throw new ReaderException(ReaderErrors.AllreadyAttached);
             }
