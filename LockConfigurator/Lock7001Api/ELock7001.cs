@@ -68,7 +68,7 @@ namespace Lock7001Api
             {
                 DateTime = new TimeContext(BinaryPrimitives.ReadUInt32LittleEndian(data)).DateTime,
                 VoltageUnder = BinaryPrimitives.ReadUInt16LittleEndian(data.AsSpan(4)) / 1000.0,
-                FirmvareVersion = Encoding.ASCII.GetString(data, 6, data.Length - 6)
+                FirmwareVersion = Encoding.ASCII.GetString(data, 6, data.Length - 6)
             };
         }
 

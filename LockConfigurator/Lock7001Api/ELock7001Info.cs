@@ -7,7 +7,7 @@ namespace Lock7001Api
     /// </summary>
     public struct ELock7001Info
     {
-        public string FirmvareVersion;
+        public string FirmwareVersion;
         public DateTime DateTime;
 
         /// <summary>

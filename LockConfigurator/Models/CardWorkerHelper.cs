@@ -1261,27 +1261,27 @@ namespace LockConfigurator.Models
             {
                 case CardHistoryBase.HistCardTypes.SettingsCard:
                 {
-                    int adminTimes = record[5] | record[6] << 8 | record[7] << 16 | record[8] << 24;
-                    ushort safeNumber = (ushort)(record[9] | record[10] << 8);
-                    byte battary = record[11];
+                    int beforeTimeUtsSecs = record[5] | record[6] << 8 | record[7] << 16 | record[8] << 24;
+                    ushort lockNumber = (ushort)(record[9] | record[10] << 8);
+                    byte blockNumber = record[11];
                     WorkMode mode = (WorkMode)record[12];
                     byte[] cardUid = record.Slice(13, 7).ToArray();
-                    return new SettingsCardHistory(type, tmstamp, cardUid, adminTimes, safeNumber, battary, mode);
+                    return new SettingsCardHistory(type, tmstamp, cardUid, beforeTimeUtsSecs, lockNumber, blockNumber, mode);
                 }
 
                 case CardHistoryBase.HistCardTypes.TimeCard:
                 {
-                    int adminTimes = record[5] | record[6] << 8 | record[7] << 16 | record[8] << 24;
+                    int beforeTimeUtsSecs = record[5] | record[6] << 8 | record[7] << 16 | record[8] << 24;
                     byte[] cardUid = record.Slice(13, 7).ToArray();
-                    return new TimeCardHistory(type, tmstamp, cardUid, adminTimes);
+                    return new TimeCardHistory(type, tmstamp, cardUid, beforeTimeUtsSecs);
                 }
 
                 case CardHistoryBase.HistCardTypes.ProgrammCard:
                 {
                     byte[] cardUid = record.Slice(13, 7).ToArray();
-                    byte[] adminUid = record.Slice(5, 7).ToArray();
+                    byte[] changedCardUid = record.Slice(5, 7).ToArray();
                     ProgrammCardHistory.UidOperations op = (ProgrammCardHistory.UidOperations)record[12];
-                    return new ProgrammCardHistory(type, tmstamp, cardUid, adminUid, op);
+                    return new ProgrammCardHistory(type, tmstamp, cardUid, changedCardUid, op);
                 }
 
                 case CardHistoryBase.HistCardTypes.BattaryCard:
@@ -1290,8 +1290,8 @@ namespace LockConfigurator.Models
                     // integer. For example, raw 512 gives 3.3 and is stored as 3.
                     ushort voltage = (ushort)(((record[5] | record[6] << 8) / 1024.0) * 3.3 * 2);
                     byte[] cardUid = record.Slice(13, 7).ToArray();
-                    ushort batt = (ushort)(record[7] | record[8] << 8);
-                    return new BattaryCardHistory(type, tmstamp, cardUid, voltage, batt);
+                    ushort lockActionCount = (ushort)(record[7] | record[8] << 8);
+                    return new BattaryCardHistory(type, tmstamp, cardUid, voltage, lockActionCount);
                 }
 
                 default:

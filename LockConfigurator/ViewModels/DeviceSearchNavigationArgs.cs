@@ -7,11 +7,11 @@ namespace LockConfigurator.ViewModels
         /// <summary>
         /// Called by the search page when no device turns up within its wait.
         /// </summary>
-        public Action OnSearchTimeot { get; set; }
+        public Action OnSearchTimeout { get; set; }
 
-        public DeviceSearchNavigationArgs(Action onSearchTimeot)
+        public DeviceSearchNavigationArgs(Action onSearchTimeout)
         {
-            OnSearchTimeot = onSearchTimeot;
+            OnSearchTimeout = onSearchTimeout;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace LockConfigurator.ViewModels
     {
         // Private.
         private readonly    ILogger<DeviceSearchPage>   _logger;
-        private             Action                      _searchTimeot;
+        private             Action                      _searchTimeout;
         private readonly    DispatcherTimer             _searchTimer;
         //
         // Constructor:
@@ -42,7 +42,7 @@ namespace LockConfigurator.ViewModels
             //--
             _logger.LogDebug(GetType().Name + " was open");
             //--
-            _searchTimeot = searchParams.OnSearchTimeot;
+            _searchTimeout = searchParams.OnSearchTimeout;
             _searchTimer.Start();
         }
         public void OnNavigatedFrom(object parameter)
@@ -59,7 +59,7 @@ namespace LockConfigurator.ViewModels
         {
             // Stopped first so the action runs only once per visit.
             _searchTimer.Stop();
-            _searchTimeot?.Invoke();
+            _searchTimeout?.Invoke();
         }
     }
 }

@@ -517,7 +517,7 @@ namespace LockConfigurator.ViewModels
                     // an empty key.
                     cfg.SiteKey = SiteKey.StringToByteArray();
 
-                    // The lock's norvarex is written together with the settings, taken from the
+                    // The lock's clock is written together with the settings, taken from the
                     // time shown on screen.
                     cfg.dateTime = CurrentTime.DateTime;
 
@@ -648,7 +648,7 @@ namespace LockConfigurator.ViewModels
             const Boolean FAILED_VALIDATION = false;
             const Boolean SUCCESS_VALIDATION = true;
 
-            var invalidMinLengthException = Resources.ValidateError_InvalidMinLength.Replace("@L@", SITE_KEY_LEN.ToString());
+            var invalidMinLengthMessage = Resources.ValidateError_InvalidMinLength.Replace("@L@", SITE_KEY_LEN.ToString());
             var propertyName = nameof(SiteKey);
             var validationResult = SUCCESS_VALIDATION;
 
@@ -661,7 +661,7 @@ namespace LockConfigurator.ViewModels
             }
             else if (SiteKey.Length < SITE_KEY_LEN)
             {
-                AddError(propertyName, invalidMinLengthException);
+                AddError(propertyName, invalidMinLengthMessage);
                 validationResult = FAILED_VALIDATION;
             }
 

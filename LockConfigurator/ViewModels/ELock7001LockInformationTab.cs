@@ -107,7 +107,7 @@ namespace LockConfigurator.ViewModels
         }
         void OnELock7001Info(in ELock7001Info info)
         {
-            FirmwareVersion=info.FirmvareVersion;
+            FirmwareVersion=info.FirmwareVersion;
             DateTime=info.DateTime.ToString() ;
             // Two decimal places, so 3.456 is shown as 3.46.
             VoltageUnderLoad=info.VoltageUnder.ToString("F2");

@@ -71,7 +71,7 @@ namespace LockConfigurator.ViewModels
             //--
             _lockSelectionNavigationArgs = new LockSelectionNavigationArgs(OnELock7019Selected, OnELock7001Selected);
             //--
-            _deviceSearchNavigationArgs = new DeviceSearchNavigationArgs(OnSearchDeviceTimeot);
+            _deviceSearchNavigationArgs = new DeviceSearchNavigationArgs(OnSearchDeviceTimeout);
             //--
             _serviceProvider = serviceProvider;
             //--
@@ -93,11 +93,11 @@ namespace LockConfigurator.ViewModels
         {
             Navigation.NavigateTo<DeviceSearchPage>(_deviceSearchNavigationArgs);
         }
-        private void NavigateToPKConfigPagePage()
+        private void NavigateToPKConfigPage()
         {
             Navigation.NavigateTo<ELock7019ConfigPage>(null);
         }
-        private void NavigateToELock7001ConfigPagePage(string portName = null)
+        private void NavigateToELock7001ConfigPage(string portName = null)
         {
             Navigation.NavigateTo<ELock7001ConfigPage>(portName);
         }
@@ -118,10 +118,10 @@ namespace LockConfigurator.ViewModels
             // once without a port name, unlike the ELock7019 path which waits for its reader.
             if (!SearchDeviceHere())
             {
-                NavigateToELock7001ConfigPagePage();
+                NavigateToELock7001ConfigPage();
             }
         }
-        private void OnSearchDeviceTimeot()
+        private void OnSearchDeviceTimeout()
         {
             // The model choice is cleared so a late arrival does nothing once the user is back at
             // selection.
@@ -203,12 +203,12 @@ namespace LockConfigurator.ViewModels
             }
             if (bSuccess)
             {
-                NavigateToPKConfigPagePage();
+                NavigateToPKConfigPage();
             }
         }
         private void OnELock7001Arrived(string portName)
         {
-            NavigateToELock7001ConfigPagePage(portName);
+            NavigateToELock7001ConfigPage(portName);
         }
         /// <summary>
         /// Tries to open the reader to see if it is still there; returns true, after closing it,

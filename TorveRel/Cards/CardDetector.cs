@@ -15,7 +15,7 @@ namespace TorveRel.Cards
     {
         private readonly IServiceProvider _serviceProvider;
         private readonly Reader _reader;
-        private byte[] _cahedUid = null;
+        private byte[] _cachedUid = null;
 
         public CardDetector(IServiceProvider serviceProvider, Reader reader)
         {
@@ -66,12 +66,12 @@ namespace TorveRel.Cards
                 // from a fresh state; the 50 ms pause gives it time to reset.
                 _ = _reader.RfcomSetRfOff();
                 Thread.Sleep(50);
-                st = _reader.CardConnect(out CardInfo ci, _cahedUid);
+                st = _reader.CardConnect(out CardInfo ci, _cachedUid);
 
                 if (Status.Ok != st)
                 {
-                    _cahedUid = null;
-                    st = _reader.CardConnect(out ci, _cahedUid);
+                    _cachedUid = null;
+                    st = _reader.CardConnect(out ci, _cachedUid);
                 }
 
                 DetectedCard card = null;
@@ -80,7 +80,7 @@ namespace TorveRel.Cards
 
                 // A failed detection leaves null here, so the next call starts with enumeration
                 // rather than a select.
-                _cahedUid = card?.Uid;
+                _cachedUid = card?.Uid;
                 return card;
             }
             finally

@@ -106,8 +106,8 @@ namespace TorveRel.Cards
             }
 
             byte[] accessBytes = null;
-            var KeyNo = _reader.MifarePlusKeyNumber(mifareMeta.MifareGeneralBlock, KeyType.MfrKeyA);
-            var status = _reader.MifarePlusAuthAes(KeyNo, mifareMeta.key);
+            var keyNumberA = _reader.MifarePlusKeyNumber(mifareMeta.MifareGeneralBlock, KeyType.MfrKeyA);
+            var status = _reader.MifarePlusAuthAes(keyNumberA, mifareMeta.key);
 
             if (status != Status.Ok)
             {
@@ -135,8 +135,8 @@ namespace TorveRel.Cards
             else if (5 == accessBytes[idx] || 3 == accessBytes[idx])
             {
                 // Conditions 3 and 5 allow reads only with key B.
-                var KeyNo2 = _reader.MifarePlusKeyNumber(mifareMeta.MifareGeneralBlock, KeyType.MfrKeyB);
-                status = _reader.MifarePlusAuthAes(KeyNo2, mifareMeta.key);
+                var keyNumberB = _reader.MifarePlusKeyNumber(mifareMeta.MifareGeneralBlock, KeyType.MfrKeyB);
+                status = _reader.MifarePlusAuthAes(keyNumberB, mifareMeta.key);
 
                 if (status != Status.Ok)
                 {
@@ -316,14 +316,14 @@ namespace TorveRel.Cards
         private Status WriteSl3 (ref MifareMeta mifareMeta)
         {
             byte[] accessBytes = null;
-            var keyNo = _reader.MifarePlusKeyNumber(mifareMeta.MifareGeneralBlock, KeyType.MfrKeyA);
-            var status = _reader.MifarePlusAuthAes(keyNo, mifareMeta.key);
+            var keyNumberA = _reader.MifarePlusKeyNumber(mifareMeta.MifareGeneralBlock, KeyType.MfrKeyA);
+            var status = _reader.MifarePlusAuthAes(keyNumberA, mifareMeta.key);
 
             if (status != Status.Ok)
             {
                 // The authentication with the last known key failed.
                 // Try to set the known AES key, as a previous operation could have failed.
-                status = _reader.MifarePlusAuthAes(keyNo, Constants.MifareDefaultKey);
+                status = _reader.MifarePlusAuthAes(keyNumberA, Constants.MifareDefaultKey);
 
                 if (status == Status.Ok)
                 {
@@ -357,8 +357,8 @@ namespace TorveRel.Cards
             }
             else if (3 == accessBytes[idx] || 4 == accessBytes[idx] || 6 == accessBytes[idx])
             {
-                var KeyNo = _reader.MifarePlusKeyNumber(mifareMeta.MifareGeneralBlock, KeyType.MfrKeyB);
-                status = _reader.MifarePlusAuthAes(KeyNo, mifareMeta.key);
+                var keyNumberB = _reader.MifarePlusKeyNumber(mifareMeta.MifareGeneralBlock, KeyType.MfrKeyB);
+                status = _reader.MifarePlusAuthAes(keyNumberB, mifareMeta.key);
 
                 if (status != Status.Ok)
                 {

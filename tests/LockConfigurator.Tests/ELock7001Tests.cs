@@ -54,7 +54,7 @@ namespace LockConfigurator.Tests
 
             var info = Call(pty.SlavePath, l => l.GetInfo());
 
-            Assert.Equal("FW-2.3", info.FirmvareVersion);
+            Assert.Equal("FW-2.3", info.FirmwareVersion);
             Assert.Equal(3.712, info.VoltageUnder, 3);
             Assert.InRange(info.DateTime, DateTime.Now.AddSeconds(-5), DateTime.Now.AddSeconds(5));
         }
