@@ -79,8 +79,7 @@ namespace TorveRel
 
         public Status MifareWriteBlock(uint blk, in byte[] data)
         {
-            Status st = Wrapper.mf_write_block(blk, data);
-            return st;
+            return Wrapper.mf_write_block(blk, data);
         }
 
         public Status MifarePlusWritePerso(uint block, in byte[] data)

@@ -70,13 +70,11 @@ namespace TorveRel
         private Status SetMode(Mode mode)
         {
             Mode = mode;
-            var st = Wrapper.rfcom_set_mode(mode);
-            return st;
+            return Wrapper.rfcom_set_mode(mode);
         }
         private Status Attach(bool indicate = true)
         {
-            Status stat = Status.Error;
-            stat = Wrapper.elrolia_attach();
+            Status stat = Wrapper.elrolia_attach();
 
             if (stat == Status.Ok)
             {

@@ -28,11 +28,10 @@ namespace LockConfigurator.Models
             get => new DateTime(_year, _month, _day, _hours, _minutes, _seconds);
             set
             {
-                // The short casts cannot overflow because DateTime keeps the year at 9999 or
-                // lower.
-                _year = (short)value.Year;
-                _month = (short)value.Month;
-                _day = (short)value.Day;
+                // The short casts cannot overflow: hours, minutes and seconds stay below 60.
+                _year = value.Year;
+                _month = value.Month;
+                _day = value.Day;
                 _hours = (short)value.Hour;
                 _minutes = (short)value.Minute;
                 _seconds = (short)value.Second;
@@ -48,9 +47,9 @@ namespace LockConfigurator.Models
             get => new DateTime(_year, _month, _day);
             set
             {
-                _year = (short)value.Year;
-                _month = (short)value.Month;
-                _day = (short)value.Day;
+                _year = value.Year;
+                _month = value.Month;
+                _day = value.Day;
             }
         }
 

@@ -117,8 +117,7 @@ namespace LockConfigurator.ViewModels
                 {
                     // Serial reading blocks, so it runs on the thread pool; the continuation
                     // resumes on the UI thread for the message boxes.
-                    var task = Task.Run(() => { return _eLock.ReadHistory(); });
-                    var hist = await task;                                        
+                    var hist = await Task.Run(() => { return _eLock.ReadHistory(); });
                     OnLockHistory(in hist);
                 }
                 else

@@ -40,7 +40,6 @@ namespace LockConfigurator.ViewModels
             set { _dateTime = value; OnPropertyChanged(nameof(DateTime)); }
         }
 
-        private string? _voltage;
         private string? _voltageUnderLoad;
         public string? VoltageUnderLoad
         {

@@ -54,7 +54,7 @@ namespace TorveRel.Cards
             // Read back written data.
             if (status == Status.Ok)
             {
-                status = _reader.MifareReadBlock((uint)mifareMeta.MifareGeneralBlock, out readback);
+                status = _reader.MifareReadBlock(mifareMeta.MifareGeneralBlock, out readback);
 
                 if (status != Status.Ok)
                 {
@@ -77,10 +77,9 @@ namespace TorveRel.Cards
         protected override Status ReadDataInternal(ref object param)
         {
             MifareMeta mifareMeta;
-            object _tmp = param;
 
-            if (_tmp is MifareMeta) 
-                mifareMeta = (MifareMeta)_tmp;
+            if (param is MifareMeta) 
+                mifareMeta = (MifareMeta)param;
             else
             {
                 _logger.LogWarning("mifare classic: read data failed: The metadata type is not valid.");
@@ -284,7 +283,7 @@ namespace TorveRel.Cards
             Array.Copy(new byte[] { 0xFF, 0x07, 0x80, 0x69 }, 0, data, 6, 4);
             Array.Copy(key, 0, data, 10, 6);
 
-            status = _reader.MifareWriteBlock((uint)MifareUtil.GetSectorTrailer(blk), data);
+            status = _reader.MifareWriteBlock(MifareUtil.GetSectorTrailer(blk), data);
 
             if (status != Status.Ok)
             {

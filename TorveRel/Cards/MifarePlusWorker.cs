@@ -96,9 +96,8 @@ namespace TorveRel.Cards
         protected override Status ReadDataInternal(ref object param)
         {
             MifareMeta mifareMeta;
-            object _tmp = param;
-            if (_tmp is MifareMeta)
-                mifareMeta = (MifareMeta)_tmp;
+            if (param is MifareMeta)
+                mifareMeta = (MifareMeta)param;
             else
             {
                 _logger.LogWarning("mifare plus: read data failed: The metadata type is not valid");

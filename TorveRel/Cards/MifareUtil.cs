@@ -20,7 +20,7 @@ namespace TorveRel.Cards
             }
             else
             {
-                generalBlock -= (byte)BlockBoundary;
+                generalBlock -= BlockBoundary;
 
                 // Shifting by 4 divides by 16, the block count of the large sectors. For example,
                 // block 146 becomes 18, which gives sector 33, block 2.
