@@ -38,7 +38,7 @@ namespace TorveRel
         {
             // The first byte of the returned buffer is the ATS length, and the bytes after it are
             // the ATS.
-            byte[] buff = new byte[64];
+            byte[] buff = new byte[Defines.AtsMaxSize];
             Status status = Wrapper.rfcom_set_L4(buff);
             if (Status.Ok == status)
             {
@@ -72,7 +72,7 @@ namespace TorveRel
         public Status MifareReadBlock(uint blk, out byte[] data)
         {
             // A block is 16 bytes.
-            data = new byte[4 * sizeof(uint)];
+            data = new byte[Defines.MfrBlockSize];
             return Wrapper.mf_read_block(blk, data);
 
         }

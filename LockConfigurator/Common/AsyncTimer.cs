@@ -49,15 +49,15 @@ namespace LockConfigurator.Common
                 // Task.Delay accepts at most Int32.MaxValue milliseconds. A value slightly above
                 // it is trimmed one tick at a time until it fits. A value beyond Int32.MaxValue *
                 // 10000 ticks throws.
-                if (value.TotalMilliseconds > 2147483647.0 /* Int32.MaxValue */)
+                if (value.TotalMilliseconds > Int32.MaxValue)
                 {
-                    if (value.Ticks > (2147483647.0 /* Int32.MaxValue */ * 10000))
+                    if (value.Ticks > Int32.MaxValue * TimeSpan.TicksPerMillisecond)
                         throw new ArgumentOutOfRangeException(nameof(value), "Интервал не может быть больше 2147483647.0");
                     do
                     {
                         value = TimeSpan.FromTicks(value.Ticks - 1);
                     }
-                    while (value.TotalMilliseconds > (2147483647.0 /* Int32.MaxValue */));
+                    while (value.TotalMilliseconds > Int32.MaxValue);
                 }
 
                 lock (_lockObject)

@@ -25,7 +25,7 @@ namespace LockConfigurator.Models
         }
         #region Members
 
-        private short _blockNumber = 62;
+        private short _blockNumber = Definitions.LOCKER_BLOCK;
         public short BlockNumber
         {
             get => _blockNumber;
@@ -249,8 +249,8 @@ namespace LockConfigurator.Models
                 int p = 0;
 
                 // AccessKey must hold at least 6 bytes here, or Array.Copy throws.
-                Array.Copy(AccessKey, 0, blk, p, 6);
-                p += 6; // access key
+                Array.Copy(AccessKey, 0, blk, p, ACCESS_KEY_LEN);
+                p += ACCESS_KEY_LEN; // access key
                 if (WorkMode.FreeKey == WorkingMode)
                     blk[p++] = (byte)BlockNumber;
                 else
@@ -565,8 +565,8 @@ namespace LockConfigurator.Models
 
                 var blk = (Span<byte>)blockData;
                 int p = 0;
-                AccessKey = blk.Slice(p, 6).ToArray();
-                p += 6; // key
+                AccessKey = blk.Slice(p, ACCESS_KEY_LEN).ToArray();
+                p += ACCESS_KEY_LEN; // key
                 // Work mode is byte 9, so p skips the block number, the two-byte constant id and
                 // the mode with += 4 to reach byte 10.
                 WorkingMode = (WorkMode)blockData[9];
@@ -997,7 +997,7 @@ namespace LockConfigurator.Models
         private bool IsSettingsCard(in CardWorker cw)
         {
             byte[] blockData = ReadRentBlock(cw, Definitions.SETTINGS_SECTOR_BLOCK_FST, Definitions.SETTINGS_CARD_KEY);
-            return blockData != null && blockData.Length != 0 && 1 == blockData[8]; 
+            return blockData != null && blockData.Length != 0 && (byte)CardTypes.SettingsCard == blockData[8]; 
         }
 
         /// <summary>

@@ -289,7 +289,7 @@ namespace LockConfigurator.ViewModels
             _logger.LogDebug("ClearLocker clicked");
             // The argument is the card block number passed to ResetFreeKeyBlock for the locker
             // binding.
-            await OnFreeKeyResetBlock(62);
+            await OnFreeKeyResetBlock(Definitions.LOCKER_BLOCK);
         }
 
         private async Task OnClearSafeCommand(object sender, CancellationToken ct)
@@ -297,7 +297,7 @@ namespace LockConfigurator.ViewModels
             _logger.LogDebug("ClearSafe clicked");
             // The argument is the card block number passed to ResetFreeKeyBlock for the safe
             // binding.
-            await OnFreeKeyResetBlock(33);
+            await OnFreeKeyResetBlock(Definitions.SAFE_BLOCK);
         }
 
         /// <summary>

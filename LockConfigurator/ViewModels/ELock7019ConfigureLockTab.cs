@@ -452,23 +452,23 @@ public class ELock7019ConfigureLockTab : BaseViewModel, INavigatable
                 // Each step runs only if the previous one found a good card. The last step accepts
                 // the settings key first and falls back to the default key.
                 var cs = CardWorkerHelper.GetCardStatus(
-                    33,
+                    Definitions.CLIENT_SECTOR_BLOCK,
                     TorveRel.Cards.Constants.MifareDefaultKey);
                 if (cs == CardStatus.GoodCard)
                 {
                     cs = CardWorkerHelper.GetCardStatus(
-                        62,
+                        Definitions.CLIENT_SECTOR_BLOCK_GEN,
                         TorveRel.Cards.Constants.MifareDefaultKey);
                 }
                 if (cs == CardStatus.GoodCard)
                 {
                     cs = CardWorkerHelper.GetCardStatus(
-                        52,
+                        Definitions.SETTINGS_SECTOR_BLOCK_FST,
                         LockConfigurator.Common.Definitions.SETTINGS_CARD_KEY);
                     if (cs == CardStatus.BadCard)
                     {
                         cs = CardWorkerHelper.GetCardStatus(
-                            52,
+                            Definitions.SETTINGS_SECTOR_BLOCK_FST,
                             TorveRel.Cards.Constants.MifareDefaultKey);
                     }
                 }
@@ -769,7 +769,7 @@ public class ELock7019ConfigureLockTab : BaseViewModel, INavigatable
         ToLockNumber = 1;
         WorkingMode = WorkMode.FreeKey;
         // Default block number.
-        BlockNumber = 62;
+        BlockNumber = Definitions.LOCKER_BLOCK;
         AccessKeyString = string.Empty;
         ProgrammingCardId = string.Empty;
         AdminCardId1 = string.Empty;

@@ -242,7 +242,7 @@ namespace TorveRel.Cards
         /// </summary>
         private Status WriteNewKeys(uint blk, byte[] key, byte[] currentKey)
         {
-            if (ArrayExtend.Cmp(key, currentKey, 6))
+            if (ArrayExtend.Cmp(key, currentKey, Defines.ShortKeyLength))
             {
                 _logger.LogWarning("mifare classic: write new keys failed: User key is equal with default.");
             }
@@ -275,13 +275,13 @@ namespace TorveRel.Cards
             }
 
             // Write desired block.
-            byte[] data = new byte[16];
+            byte[] data = new byte[Defines.MfrBlockSize];
 
             // Trailer layout: bytes 0–5 key A, 6–9 access bytes, 10–15 key B. The key must have at
             // least 6 bytes, or Array.Copy throws.
-            Array.Copy(key, 0, data, 0, 6);
+            Array.Copy(key, 0, data, 0, Defines.ShortKeyLength);
             Array.Copy(new byte[] { 0xFF, 0x07, 0x80, 0x69 }, 0, data, 6, 4);
-            Array.Copy(key, 0, data, 10, 6);
+            Array.Copy(key, 0, data, 10, Defines.ShortKeyLength);
 
             status = _reader.MifareWriteBlock(MifareUtil.GetSectorTrailer(blk), data);
 

@@ -16,9 +16,9 @@ namespace TorveRel.Native
         /// Gives how many bytes of uid are in use.
         /// </summary>
         public byte size;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Defines.LongUidSize)]
         public byte[] uid;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Defines.AtsMaxSize)]
         public byte[] ats;
     }
 }
