@@ -185,10 +185,7 @@ public class ELock7019ConfigureLockTab : BaseViewModel, INavigatable
         set
         {
             _programmingCardId = value;
-            if (ValidateCardUid())
-            {
-                CardWorkerHelper.ProgrammingCardId = Converters.StringToByteArray(_programmingCardId!);
-            }
+            ValidateCardUid();
             OnPropertyChanged(nameof(ProgrammingCardId));
         }
     }
@@ -198,10 +195,7 @@ public class ELock7019ConfigureLockTab : BaseViewModel, INavigatable
         set
         {
             _adminCardId1 = value;
-            if (ValidateCardUid())
-            {
-                CardWorkerHelper.AdminCardId1 = Converters.StringToByteArray(_adminCardId1!);
-            }
+            ValidateCardUid();
             OnPropertyChanged(nameof(AdminCardId1));
         }
     }
@@ -211,10 +205,7 @@ public class ELock7019ConfigureLockTab : BaseViewModel, INavigatable
         set
         {
             _adminCardId2 = value;
-            if (ValidateCardUid())
-            {
-                CardWorkerHelper.AdminCardId2 = Converters.StringToByteArray(_adminCardId2!);
-            }
+            ValidateCardUid();
             OnPropertyChanged(nameof(AdminCardId2));
         }
     }
